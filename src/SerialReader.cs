@@ -518,6 +518,7 @@ namespace BraneRio
                 }
 
             }
+            OnTransport(false, new List<byte>(data).GetRange(0, status + 9).ToArray(), timeout);
             if (status + 9 > m.data.Length)
             {
                 return -1;
@@ -568,6 +569,7 @@ namespace BraneRio
             m_.setu8(crc16[1]);
             int len = m_.writeIndex;
             _serialPort.SendBytes(len, m_.data, 0);
+            OnTransport(true, new List<byte>(m_.data).GetRange(0, len).ToArray(), timeout);
 
             #endregion
         }
