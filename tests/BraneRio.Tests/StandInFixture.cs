@@ -1,0 +1,33 @@
+using System;
+using ReaderStandIn;
+
+namespace BraneRio.Tests
+{
+    /// <summary>
+    /// Starts the reader stand-in on 127.0.0.1 for each test and gives a reader made by
+    /// SReader.Create, connected, as a caller uses it.
+    /// </summary>
+    public abstract class StandInFixture : IDisposable
+    {
+        protected readonly ReaderDevice device = new ReaderDevice();
+        protected SReader reader;
+
+        protected StandInFixture()
+        {
+            device.Start();
+            reader = SReader.Create("tcp://127.0.0.1");
+            reader.Connect();
+        }
+
+        public void Dispose()
+        {
+            reader.ShutDown();
+            device.Stop();
+        }
+
+        protected static void Refused(string message, Action call)
+        {
+            Xunit.Assert.Equal(message, Xunit.Assert.Throws<ReaderCommException>(call).Message);
+        }
+    }
+}
