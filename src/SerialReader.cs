@@ -258,7 +258,7 @@ namespace BraneRio
                 if (gpio_thread != null)
                 {
                     gpio_thread.Abort();
-                    while (gpio_thread.ThreadState != System.Threading.ThreadState.Aborted)
+                    while (gpio_thread.IsAlive)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
