@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using ReaderStandIn;
 
 namespace BraneRio.Tests
@@ -21,7 +22,8 @@ namespace BraneRio.Tests
 
         public void Dispose()
         {
-            reader.ShutDown();
+            // A ShutDown that hangs holds the reader's lock; the test has failed already.
+            Task.Run(() => reader.ShutDown()).Wait(5000);
             device.Stop();
         }
 
