@@ -9,12 +9,6 @@ namespace BraneRio.Tests
 {
     public class GpioFirmwareTests : StandInFixture
     {
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(20);
-        }
-
         [Fact]
         public void SetGpoSetsTheOutput()
         {
@@ -46,7 +40,7 @@ namespace BraneRio.Tests
         {
             reader.Gpi_Listeners_start();
             reader.SetGPO(1, 1, 0);
-            Thread.Sleep(200);
+            WaitFor(() => device.Connections == 2);
             Assert.Equal(2, device.Connections);
             Assert.True(Task.Run(() => reader.ShutDown()).Wait(5000), "ShutDown hangs");
             WaitFor(() => device.Connections == 0);

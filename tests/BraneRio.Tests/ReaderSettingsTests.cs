@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Threading;
 using Xunit;
 
 namespace BraneRio.Tests
@@ -13,11 +12,11 @@ namespace BraneRio.Tests
             reader.Log += log.Add;
             reader.Connect();
             Assert.Contains("already open", Assert.Single(log));
+            WaitFor(() => device.Connections == 1);
             Assert.Equal(1, device.Connections);
 
             reader.ShutDown();
-            for (int i = 0; i < 50 && device.Connections > 0; i++)
-                Thread.Sleep(20);
+            WaitFor(() => device.Connections == 0);
             Assert.Equal(0, device.Connections);
         }
 

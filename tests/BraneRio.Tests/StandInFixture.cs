@@ -27,6 +27,12 @@ namespace BraneRio.Tests
             device.Stop();
         }
 
+        protected static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                System.Threading.Thread.Sleep(20);
+        }
+
         protected static void Refused(string message, Action call)
         {
             Xunit.Assert.Equal(message, Xunit.Assert.Throws<ReaderCommException>(call).Message);
