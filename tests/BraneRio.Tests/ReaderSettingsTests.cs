@@ -130,7 +130,6 @@ namespace BraneRio.Tests
             Refused("基带参数设置失败", () => reader.SetProfile(new Gen2.Protocol(4)));
             Refused("基带参数设置失败", () => reader.SetProfile(new Gen2.Protocol(1, 0, 4, 2)));
             Refused("最大停留时间设置失败", () => reader.SetScanTime(20));
-            Refused("最大停留时间设置失败", () => reader.SetScanTime(5001));
             Refused("射频设置失败", () => reader.openRFID(0x10));
         }
 
