@@ -419,12 +419,10 @@ namespace ReaderStandIn
                 return 1;
             if (tlvs == null || bank > 3 || count == 0 || count % 2 != 0)
                 return 3;
-            byte[] filter = Filter(tlvs);
-            if (filter != null && filter[0] > 3)
-                return 2;
-            StandInTag tag = FirstTag(mask, filter);
-            if (tag == null)
-                return 0x0A;
+            StandInTag tag;
+            int status = FirstTag(mask, tlvs, 0x0A, out tag);
+            if (status != 0)
+                return status;
             byte[] memory = tag.Bank(bank);
             if (2 * ptr + count > memory.Length)
                 return 6;
@@ -451,12 +449,10 @@ namespace ReaderStandIn
                 return 1;
             if (tlvs == null || lockBank > 4 || lockType > 3)
                 return 3;
-            byte[] filter = Filter(tlvs);
-            if (filter != null && filter[0] > 3)
-                return 2;
-            StandInTag tag = FirstTag(mask, filter);
-            if (tag == null)
-                return 0x0A;
+            StandInTag tag;
+            int status = FirstTag(mask, tlvs, 0x0A, out tag);
+            if (status != 0)
+                return status;
             if ((tlvs.ContainsKey(2) ? U32(tlvs[2], 0) : 0) != tag.AccessPassword)
                 return 8;
             Gen2.LockType state = tag.Locks[lockBank];
@@ -472,12 +468,12 @@ namespace ReaderStandIn
             Dictionary<int, byte[]> tlvs = Tlvs(p, 8, false);
             if (!ValidMask(mask))
                 return 1;
-            byte[] filter = tlvs == null ? null : Filter(tlvs);
-            if (tlvs == null || (filter != null && filter[0] > 3))
+            if (tlvs == null)
                 return 2;
-            StandInTag tag = FirstTag(mask, filter);
-            if (tag == null)
-                return 7;
+            StandInTag tag;
+            int status = FirstTag(mask, tlvs, 7, out tag);
+            if (status != 0)
+                return status;
             if (password == 0 || password != tag.KillPassword)
                 return 5;
             tag.Killed = true;
@@ -509,10 +505,21 @@ namespace ReaderStandIn
             return found;
         }
 
-        private StandInTag FirstTag(int mask, byte[] filter)
+        /// <summary>
+        /// The first live tag on the mask that the filter TLV selects: returns 0, 2 where the
+        /// filter's bank is above 3, or lost where no tag answers.
+        /// </summary>
+        private int FirstTag(int mask, Dictionary<int, byte[]> tlvs, int lost, out StandInTag tag)
         {
+            tag = null;
+            byte[] filter = Filter(tlvs);
+            if (filter != null && filter[0] > 3)
+                return 2;
             List<StandInTag> found = FindTags(mask, filter);
-            return found.Count > 0 ? found[0] : null;
+            if (found.Count == 0)
+                return lost;
+            tag = found[0];
+            return 0;
         }
 
         /// <summary>Filter: bank, bit address u16, bit count u8, mask bits.</summary>
