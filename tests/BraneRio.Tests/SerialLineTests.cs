@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using ReaderStandIn;
 using Xunit;
 
@@ -26,8 +25,7 @@ namespace BraneRio.Tests
             ProcessStartInfo start = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + path + " tcp:127.0.0.1:9090");
             start.UseShellExecute = false;
             socat = Process.Start(start);
-            for (int i = 0; i < 100 && !File.Exists(path); i++)
-                Thread.Sleep(20);
+            StandInFixture.WaitFor(() => File.Exists(path));
             reader = SReader.Create("sld://" + path);
         }
 

@@ -27,7 +27,7 @@ namespace BraneRio.Tests
             device.Stop();
         }
 
-        protected static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
                 System.Threading.Thread.Sleep(20);
