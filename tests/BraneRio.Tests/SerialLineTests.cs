@@ -52,8 +52,8 @@ namespace BraneRio.Tests
         [Fact]
         public void GpioIsRefusedOnTheSerialLine()
         {
-            Assert.Equal("串口连接不支持此功能", Assert.Throws<ReaderCommException>(() => reader.SetGPO(1, 1, 0)).Message);
-            Assert.Equal("串口连接不支持此功能", Assert.Throws<ReaderCommException>(() => reader.Gpi_Listeners_start()).Message);
+            StandInFixture.Refused("串口连接不支持此功能", () => reader.SetGPO(1, 1, 0));
+            StandInFixture.Refused("串口连接不支持此功能", () => reader.Gpi_Listeners_start());
         }
     }
 }

@@ -33,7 +33,7 @@ namespace BraneRio.Tests
                 System.Threading.Thread.Sleep(20);
         }
 
-        protected static void Refused(string message, Action call)
+        internal static void Refused(string message, Action call)
         {
             Xunit.Assert.Equal(message, Xunit.Assert.Throws<ReaderCommException>(call).Message);
         }
