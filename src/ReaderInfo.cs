@@ -145,7 +145,7 @@ namespace BraneRio
                     case 0x40:
                         re = 8; break;
                     case 0x80:
-                        re = 10; break;
+                        re = 9; break;
                 }
             }
             else if (0xC0 == (maxFre & 0xC0))
@@ -153,7 +153,7 @@ namespace BraneRio
                 switch ((byte)(minFre & 0xC0))
                 {
                     case 0x00:
-                        re = 9; break;
+                        re = 10; break;
                 }
             }
             // 0 means the region was not recognised.

@@ -52,6 +52,12 @@ namespace BraneRio.Tests
             Assert.Equal((int)SReader.Region.ETSI, info.getCurrentRegion());
             Assert.Equal("EU", info.getCurrentRegionString());
             Assert.Equal(0x0E, ReaderRegion.getRegion(SReader.Region.ETSI));
+            for (int region = 1; region <= 10; region++)
+            {
+                info.MaxFre = ReaderRegion.getRegionMaxFre((SReader.Region)region);
+                info.MinFre = ReaderRegion.getRegionMinFre((SReader.Region)region);
+                Assert.Equal(region, info.getCurrentRegion());
+            }
 
             info.MaxFre = 0xC0;
             info.MinFre = 0x40;
