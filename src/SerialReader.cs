@@ -255,10 +255,12 @@ namespace BraneRio
             try
             {
                 handlerRemove();
-                if (gpio_thread != null)
+                // The listener sets gpio_thread to null when it ends, so a local copy is used here.
+                System.Threading.Thread thread = gpio_thread;
+                if (thread != null)
                 {
-                    gpio_thread.Abort();
-                    while (gpio_thread.IsAlive)
+                    thread.Abort();
+                    while (thread.IsAlive)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
