@@ -39,7 +39,7 @@ namespace BraneRio
         {
             // The folder and the file are created first so that the profile API has an existing
             // file to write into.
-            string path=Path.GetDirectoryName(iniFilePath);
+            string path=Path.GetDirectoryName(Path.GetFullPath(iniFilePath));
             //如果不存在就创建pathPath文件夹  
             if (!Directory.Exists(path))
             {

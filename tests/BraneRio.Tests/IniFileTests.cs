@@ -30,6 +30,18 @@ namespace BraneRio.Tests
             Assert.Equal("sld:///COM3", OperateIniFile.read("Reader", "Uri", "", path));
             Assert.Equal("30", OperateIniFile.read("Reader", "Power", "", path));
             Assert.Equal("1", OperateIniFile.read("Gpio", "Power", "", path));
+
+            // A bare file name is a file in the current folder.
+            string name = "branerio-" + Guid.NewGuid().ToString("N") + ".ini";
+            try
+            {
+                Assert.True(OperateIniFile.write("Reader", "Uri", "tcp://127.0.0.1", name));
+                Assert.Equal("tcp://127.0.0.1", OperateIniFile.read("Reader", "Uri", "", name));
+            }
+            finally
+            {
+                File.Delete(name);
+            }
         }
 
         [Fact]
