@@ -498,7 +498,7 @@ namespace BraneRio
                     {
                         throw new TimeoutException("error");
                     }
-                    status = data[6];
+                    status = (data[5] << 8) | data[6];
                     offset = 0;
                     while (offset < status)
                     {

@@ -104,6 +104,14 @@ namespace BraneRio.Tests
             tags.Clear();
             reader.Inventry_mix(Ant12, new Gen2.EmbedTagOp(Gen2.Bank.RESERVED, 2, 2, 0), EpcFilter(EpcA));
             Assert.Equal("0000ABCD", tags[0].DataString);
+
+            // A tag with a larger user bank: the report's payload length passes 255.
+            device.Tags[0].User = new byte[512];
+            device.Tags[0].User[299] = 0x42;
+            tags.Clear();
+            reader.Inventry_mix(Ant12, new Gen2.EmbedTagOp(Gen2.Bank.USER, 0, 150, 0), EpcFilter(EpcA));
+            Assert.Equal(300, tags[0].Data.Length);
+            Assert.Equal(0x42, tags[0].Data[299]);
         }
 
         [Fact]
