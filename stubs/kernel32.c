@@ -3,7 +3,7 @@
  * WritePrivateProfileString, which OperateIniFile calls through DllImport("kernel32") and Linux
  * lacks; not part of the library. Built into libkernel32.so, which Mono finds on
  * LD_LIBRARY_PATH. An INI file holds [section] headers and key=value lines; section and key
- * names compare without case. Both return long, as OperateIniFile declares them.
+ * names compare without case. Each returns the type that OperateIniFile declares for it.
  */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -147,7 +147,7 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
     return (long)len;
 }
 
-long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
+int WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
 {
     if (!section || !key || !value)
         return 0;
