@@ -55,14 +55,17 @@ namespace BraneRio
                 throw new ReaderException("Blank URI scheme");
             }
 
-            // Both schemes are registered together, so an empty table is the only sign that
-            // registration has not happened yet.
-            if (ReaderFactoryDispatchTable.Count == 0)
+            // Both schemes are registered together, under the lock, so an empty table is the only
+            // sign that registration has not happened yet.
+            lock (ReaderFactoryDispatchTable)
             {
-                // Scheme "sld" goes to the native serial factory and "tcp" to the TCP factory. Any
-                // other scheme has no entry.
-                ReaderFactoryDispatchTable.Add("sld", SerialTransportNative.CreatSerialReader);
-                ReaderFactoryDispatchTable.Add("tcp",SerialTransportTCP.CreateSerialReader);
+                if (ReaderFactoryDispatchTable.Count == 0)
+                {
+                    // Scheme "sld" goes to the native serial factory and "tcp" to the TCP factory.
+                    // Any other scheme has no entry.
+                    ReaderFactoryDispatchTable.Add("sld", SerialTransportNative.CreatSerialReader);
+                    ReaderFactoryDispatchTable.Add("tcp",SerialTransportTCP.CreateSerialReader);
+                }
             }
 
             // The factory gets the full original string, not the parsed Uri, so it must parse the
