@@ -1746,6 +1746,11 @@ namespace BraneRio
                 {
                     byte[] data = new byte[256];
                     int size = transportTCP.ReceiveBytes(7, data, 0);
+                    while (size > 0 && size < 7)
+                    {
+                        int more = transportTCP.ReceiveBytes(7 - size, data, size);
+                        size = more == 0 ? 0 : size + more;
+                    }
                     if (size == 0)
                     {
                         break;
