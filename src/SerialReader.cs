@@ -1804,24 +1804,26 @@ namespace BraneRio
         }
         public override void FirmWare_Update(string firmwarePath)
         {
-            System.IO.FileStream stream = new System.IO.FileStream(firmwarePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            System.IO.BinaryReader binReader = new System.IO.BinaryReader(stream);//这里也是文件流打开的文件
-            System.IO.FileInfo f = new System.IO.FileInfo(firmwarePath);
-            long inputFileLength = f.Length;
-
-            int result = 0;
-            uint sum = 0;
-            while (inputFileLength > 0)
+            using (System.IO.FileStream stream = new System.IO.FileStream(firmwarePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+            using (System.IO.BinaryReader binReader = new System.IO.BinaryReader(stream))//这里也是文件流打开的文件
             {
-                byte[] bytes = binReader.ReadBytes(240);
-                if (bytes.Length == 0)
-                    throw new ArgumentException("Firmware _stream too short.  Ran out of data before reaching declared length.");
-                result = this.writeFlash(bytes.Length, bytes, 0);
+                System.IO.FileInfo f = new System.IO.FileInfo(firmwarePath);
+                long inputFileLength = f.Length;
 
-                if (result < 0)
-                    throw new ArgumentException("升级失败");
-                sum += (uint)bytes.Length;
-                inputFileLength -= (uint)bytes.Length;
+                int result = 0;
+                uint sum = 0;
+                while (inputFileLength > 0)
+                {
+                    byte[] bytes = binReader.ReadBytes(240);
+                    if (bytes.Length == 0)
+                        throw new ArgumentException("Firmware _stream too short.  Ran out of data before reaching declared length.");
+                    result = this.writeFlash(bytes.Length, bytes, 0);
+
+                    if (result < 0)
+                        throw new ArgumentException("升级失败");
+                    sum += (uint)bytes.Length;
+                    inputFileLength -= (uint)bytes.Length;
+                }
             }
         }
 
